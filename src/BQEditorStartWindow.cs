@@ -615,7 +615,7 @@ namespace WELLEZA.Editor
                 using (var request = new UnityWebRequest(ServerAPI.GetUrl(ServerAPI.EditorStatus), "POST"))
                 {
                     string jsonText = JsonUtility.ToJson(initRequestData);
-                    Debug.Log("Posting to ServerAPI.EditorInit: " + jsonText);
+                    Debug.Log("Posting to ServerAPI.EditorStatus: " + jsonText);
                     byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(jsonText);
 
                     request.uploadHandler = new UploadHandlerRaw(bodyRaw);
@@ -632,7 +632,7 @@ namespace WELLEZA.Editor
                     if (!error)
                     {
                         string jsonResponse = request.downloadHandler.text;
-                        Debug.Log("Response from ServerAPI.EditorInit: " + jsonResponse);
+                        Debug.Log("Response from ServerAPI.EditorStatus: " + jsonResponse);
                     
                         _editorStatus = JsonUtility.FromJson<GetEditorStatusData>(jsonResponse);
                         return _editorStatus;
