@@ -166,9 +166,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly Stopwatch clock = Stopwatch.StartNew();
-
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
+        public static float realtimeSinceStartup => (float)(DateTime.Now - Process.GetCurrentProcess().StartTime).TotalSeconds;
     }
 
     public static class JsonUtility
