@@ -52,14 +52,15 @@ namespace UnityStandIn
         }
 
         /// <summary>Unity reloads the domain: the [InitializeOnLoad] type initializers run again.</summary>
-        public static void Reload()
+        public static unsafe void Reload()
         {
             foreach (Type type in ProjectTypes().Where(type => type.IsDefined(typeof(InitializeOnLoadAttribute))))
             {
+                // The runtime runs a type initializer once; later reloads call its code directly.
                 if (loaded.Add(type))
                     Guard(() => RuntimeHelpers.RunClassConstructor(type.TypeHandle));
-                else
-                    Guard(() => type.TypeInitializer?.Invoke(null, null));
+                else if (type.TypeInitializer != null)
+                    Guard(() => ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())());
             }
         }
 
