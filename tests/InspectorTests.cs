@@ -1,13 +1,9 @@
 using UnityEditor;
 using UnityEngine;
 using UnityStandIn;
-using WELLEZA.Editor;
 using WELLEZA.Runtime.Shared;
 using WELLEZA.Runtime.Shared.Utils;
 using Xunit;
-
-// The editor's state is global: one test at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class Spawner : MonoBehaviour
 {
@@ -18,11 +14,8 @@ public class Spawner : MonoBehaviour
     public string label = "spawner";
 }
 
-public class InspectorTests
+public class InspectorTests : EditorTest
 {
-    private static void StartEditor() =>
-        Host.Start(Directory.CreateTempSubdirectory("project").FullName, typeof(BQInspector).Assembly);
-
     [Fact]
     public void TestButtonsOfThePelnoVoInspectorWorkOnlyInPlayMode()
     {
