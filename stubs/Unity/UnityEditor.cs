@@ -97,7 +97,7 @@ namespace UnityEditor
         internal string title;
 
         public Vector2 minSize { get; set; }
-        public Rect position { get; set; } = new Rect(0, 0, 600, 400);
+        public Rect position { get; } = new Rect(0, 0, 600, 400);
 
         // The host draws every open window on each frame anyway.
         public void Repaint() { }
