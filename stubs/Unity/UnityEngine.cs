@@ -14,10 +14,8 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object =>
             Host.Scene.SelectMany(gameObject => gameObject.components).OfType<T>().FirstOrDefault();
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj is GameObject gameObject) Host.Scene.Remove(gameObject);
-        }
+        // The project destroys only textures it made, which hold nothing outside this process's memory.
+        public static void DestroyImmediate(Object obj) { }
     }
 
     public class Component : Object
