@@ -98,8 +98,9 @@ namespace WELLEZA.Editor
                     {
                         installedVersion = package.version;
                         // Uses the registry the package was actually installed from, so the dev
-                        // check and the version query use that source.
-                        registryUrl = package.registry.url;
+                        // check and the version query use that source. A package from a folder,
+                        // tarball or git has no registry and keeps the one used so far.
+                        registryUrl = package.registry?.url ?? registryUrl;
                         PelnoVo.EditorDebugLog("Registry: " + registryUrl + " Installed version: " + installedVersion);
                         _checkIfDevRegistry();
                         await CheckLatestVersionFromRegistry();
@@ -163,11 +164,14 @@ namespace WELLEZA.Editor
         private bool IsNewerVersion(string installed, string latest)
         {
             // Compare versions using System.Version for semantic versioning comparison
-            Version installedVersion = new Version(installed);
-            // Both strings must be two to four dot-separated integers. System.Version compares
-            // them numerically, so "1.0.10" is newer than "1.0.9".
-            Version latestVersion = new Version(latest);
-            return latestVersion > installedVersion;
+            Version installedVersion = new Version(installed.Split('-', '+')[0]);
+            // System.Version takes two to four dot-separated integers, so a pre-release or build
+            // suffix ("1.1.0-preview.1", "1.1.0+build") is cut off first. It compares them
+            // numerically, so "1.0.10" is newer than "1.0.9"; a release is newer than its own
+            // pre-release.
+            Version latestVersion = new Version(latest.Split('-', '+')[0]);
+            return latestVersion > installedVersion ||
+                   (latestVersion == installedVersion && installed.Contains("-") && !latest.Contains("-"));
         }
     }
 

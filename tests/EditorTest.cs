@@ -36,11 +36,12 @@ public abstract class EditorTest : IDisposable
         Host.Start(ProjectPath, typeof(BQStartWindow).Assembly);
     }
 
-    protected void WriteManifest(string registryUrl)
+    /// <summary>The package comes from source: a version from registryUrl, or "file:" and a folder.</summary>
+    protected void WriteManifest(string registryUrl, string source = "1.0.0")
     {
         Directory.CreateDirectory(Path.Combine(ProjectPath, "Packages"));
         File.WriteAllText(Path.Combine(ProjectPath, "Packages", "manifest.json"),
-            $"{{\"scopedRegistries\":[{{\"url\":\"{registryUrl}\",\"scopes\":[\"gg.pelnovo\"]}}],\"dependencies\":{{\"gg.pelnovo.clientlib\":\"1.0.0\"}}}}");
+            $"{{\"scopedRegistries\":[{{\"url\":\"{registryUrl}\",\"scopes\":[\"gg.pelnovo\"]}}],\"dependencies\":{{\"gg.pelnovo.clientlib\":\"{source}\"}}}}");
     }
 
     public void Dispose() => servers.ForEach(server => server.Stop());

@@ -15,16 +15,23 @@ public class VersionCheckTests : EditorTest
         BQPackageVersionChecker checker = BQPackageVersionChecker.Instance;
         Host.Wait(10, _ => !checker.checkInProgress);
         checker.CheckInstalledVersion();
-        return Host.Wait(10, _ => !checker.checkInProgress);
+        string screen = Host.Wait(10, _ => !checker.checkInProgress);
+        Assert.False(checker.checkInProgress);
+        return screen;
     }
 
     [Fact]
     public void UpdateIsAvailableOnlyWhenTheRegistryHasANewerVersion()
     {
-        StartEditor(StartServer("gg.pelnovo.clientlib@1.0.0") + string.Format(Registry, "10000000"));
+        string registry = StartServer("gg.pelnovo.clientlib@1.0.0") + string.Format(Registry, "10000000");
+        StartEditor(registry);
         Host.Menu("Window/PelnoVo.GG");
         string screen = CheckVersion();
         Assert.Contains("Installed Version: 1.0.0\nLatest Version: 1.0.0\nYour plugin is up to date.\n", screen);
+        // A pre-release is compared by its numbers.
+        WriteManifest(registry, "1.1.0-preview.1");
+        screen = CheckVersion();
+        Assert.Contains("Installed Version: 1.1.0-preview.1\nLatest Version: 1.0.0\nYour plugin is up to date.\n", screen);
 
         WriteManifest(StartServer("gg.pelnovo.clientlib@1.0.0", "gg.pelnovo.clientlib@1.1.0") + string.Format(Registry, "10000000"));
         screen = CheckVersion();
@@ -32,6 +39,11 @@ public class VersionCheckTests : EditorTest
         Host.Click("Plugin Update Available");
         Host.Frame();
         Assert.Contains("[Package Manager] opened at gg.pelnovo.clientlib", Host.Output);
+
+        // A package from a folder has no registry: its version is checked against the last one.
+        File.WriteAllText(Path.Combine(ProjectPath, "package.json"), "{\"version\":\"1.0.1\"}");
+        WriteManifest(null, "file:..");
+        Assert.Contains("Installed Version: 1.0.1\nLatest Version: 1.1.0\n[Plugin Update Available]\n", CheckVersion());
 
         var pelnoVo = new GameObject("PelnoVo").AddComponent<PelnoVo>();
         Selection.activeGameObject = pelnoVo.gameObject;

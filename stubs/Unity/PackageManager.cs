@@ -1,5 +1,6 @@
 // Stand-in for Unity: the Package Manager. The list is read from the project's Packages/manifest.json;
-// a package comes from the scoped registry whose scope prefixes its name, else Unity's registry.
+// a package comes from the scoped registry whose scope prefixes its name, else Unity's registry; a
+// "file:" dependency is a local package: no registry, its version from the folder's package.json.
 using Newtonsoft.Json.Linq;
 using UnityEditor.PackageManager.Requests;
 using UnityStandIn;
@@ -29,7 +30,10 @@ namespace UnityEditor.PackageManager
             {
                 JObject manifest = JObject.Parse(File.ReadAllText(Path.Combine(Host.ProjectPath, "Packages", "manifest.json")));
                 var registries = manifest["scopedRegistries"]?.Children() ?? Enumerable.Empty<JToken>();
-                request.Result = manifest["dependencies"].Children<JProperty>().Select(dependency => new PackageInfo
+                request.Result = manifest["dependencies"].Children<JProperty>().Select(dependency => ((string)dependency.Value).StartsWith("file:")
+                    ? new PackageInfo { name = dependency.Name, version = (string)JObject.Parse(File.ReadAllText(
+                        Path.Combine(Host.ProjectPath, "Packages", ((string)dependency.Value)[5..], "package.json")))["version"] }
+                    : new PackageInfo
                 {
                     name = dependency.Name,
                     version = (string)dependency.Value,
