@@ -686,7 +686,12 @@ namespace WELLEZA.Editor
             // Check if we're entering play mode or edit mode
             if (state == PlayModeStateChange.EnteredPlayMode || state == PlayModeStateChange.EnteredEditMode)
             {
-                // Reset the cached styles
+                // Reset the cached styles. Their textures are made in code, so they are destroyed
+                // first, as OnDisable does; the toggle's three backgrounds are one texture.
+                if (backgroundTexture != null)
+                    DestroyImmediate(backgroundTexture);
+                if (toggleStyle != null && toggleStyle.onNormal.background != null)
+                    DestroyImmediate(toggleStyle.onNormal.background);
                 linkStyle = null;
                 headerStyle = null;
                 toggleStyle = null;
