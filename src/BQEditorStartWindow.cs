@@ -148,6 +148,10 @@ namespace WELLEZA.Editor
                 PelnoVo.EditorDebugLog("Error fetching latest version: " + e.Message);
                 checkCompleted = false;
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         private string ExtractLatestVersion(string jsonResponse)
