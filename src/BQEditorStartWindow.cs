@@ -615,14 +615,14 @@ namespace WELLEZA.Editor
             _statusRequestInProgress = true;
             try
             {
-                PostEditorStatus initRequestData = new PostEditorStatus();
-                initRequestData.apiKey = apiKey;
-                initRequestData.clientLibraryVersion = VersionInfo.VersionInt;
-                initRequestData.clientLibraryVersionString = VersionInfo.VersionString;
+                PostEditorStatus statusRequestData = new PostEditorStatus();
+                statusRequestData.apiKey = apiKey;
+                statusRequestData.clientLibraryVersion = VersionInfo.VersionInt;
+                statusRequestData.clientLibraryVersionString = VersionInfo.VersionString;
                 
                 using (var request = new UnityWebRequest(ServerAPI.GetUrl(ServerAPI.EditorStatus), "POST"))
                 {
-                    string jsonText = JsonUtility.ToJson(initRequestData);
+                    string jsonText = JsonUtility.ToJson(statusRequestData);
                     Debug.Log("Posting to ServerAPI.EditorStatus: " + jsonText);
                     byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(jsonText);
 

@@ -9,7 +9,7 @@ namespace WELLEZA.Editor
         /// Adds a Window menu entry that opens the start window.
         /// </summary>
         [MenuItem("Window/PelnoVo.GG")]
-        static void MyCustomTool()
+        static void ShowStartWindow()
         {
             BQStartWindow.ShowWindow();
         }

@@ -11,7 +11,7 @@ namespace WELLEZA.Editor
     {
         
         private FieldInfo _cachedField;
-        private bool _cachedFieldFound;
+        private bool _cachedFieldLookedUp;
         
         private bool GetConditionValue(UnityEngine.Object target)
         {
@@ -19,14 +19,14 @@ namespace WELLEZA.Editor
             ShowIfAttribute showIfAttribute = attribute as ShowIfAttribute;
 
             // Cache the FieldInfo once
-            if (_cachedField == null && !_cachedFieldFound)
+            if (_cachedField == null && !_cachedFieldLookedUp)
             {
                 // GetField with default flags finds only public fields, so conditionField must
                 // name a public field on the target's type.
                 _cachedField = target.GetType().GetField(showIfAttribute.conditionField);
                 // Records that the lookup ran even if it returned null, so a missing field is not
                 // searched for on every repaint.
-                _cachedFieldFound = true;
+                _cachedFieldLookedUp = true;
             }
 
             if (_cachedField != null && _cachedField.FieldType == typeof(bool))
