@@ -204,7 +204,7 @@ namespace WELLEZA.Editor
         private static string FEEDBACK_SURVEY_URL = "https://forms.vendor.example/feedback-survey";
         private static string SUPPORT_EMAIL = "support@vendor.example";
 
-        private static WELLEZA.Runtime.Shared.PelnoVo _pelnoVo = null;
+        private static PelnoVo _pelnoVo = null;
         private bool _statusRequestInProgress = false;
         private GetEditorStatusData _editorStatus;
         private string setupSecret;
@@ -212,12 +212,12 @@ namespace WELLEZA.Editor
 
         public static void ShowWindow(bool onlyIfNotSetup = false)
         {
-            _pelnoVo = FindObjectOfType<WELLEZA.Runtime.Shared.PelnoVo>();
+            _pelnoVo = FindObjectOfType<PelnoVo>();
             // With onlyIfNotSetup true, the window opens only when the scene has no component or
             // the component has an empty ApiKey. The menu passes false and always opens it.
             if (!onlyIfNotSetup || _pelnoVo == null || string.IsNullOrEmpty(_pelnoVo.ApiKey))
             {
-                WELLEZA.Runtime.Shared.PelnoVo.EditorDebugLog("WELLEZA not setup. Showing window");
+                PelnoVo.EditorDebugLog("WELLEZA not setup. Showing window");
                 BQStartWindow window =
                     (BQStartWindow)EditorWindow.GetWindow(typeof(BQStartWindow), false, "PelnoVo");
                 window.minSize = new Vector2(500, 300);
@@ -266,8 +266,6 @@ namespace WELLEZA.Editor
                 Color topColor = new Color(0.043f, 0.055f, 0.357f);
                 Color bottomColor = new Color(0.021f, 0.027f, 0.178f);
 
-                // gradient here
-
                 for (int y = 0; y < textureHeight; y++)
                 {
                     // Runs from 0 at the bottom row to 1 at the top row. Row 64 gives t = 64/127 ≈
@@ -300,7 +298,7 @@ namespace WELLEZA.Editor
             EditorGUILayout.BeginVertical(EditorStyles.inspectorFullWidthMargins);
             EditorGUILayout.BeginHorizontal(GUILayout.Height(30));
             GUILayout.FlexibleSpace();
-            GUILayout.Label($"PelnoVo<color=#faf505>!</color>", headerStyle, GUILayout.Height(30));
+            GUILayout.Label("PelnoVo<color=#faf505>!</color>", headerStyle, GUILayout.Height(30));
             GUILayout.FlexibleSpace();
             EditorGUILayout.EndHorizontal();
             EditorGUILayout.BeginVertical(EditorStyles.inspectorDefaultMargins);
@@ -315,7 +313,7 @@ namespace WELLEZA.Editor
             setupSecret = EditorPrefs.GetString(PREFKEY_SETUP_SECRET, "");
 
 
-            _pelnoVo = FindObjectOfType<WELLEZA.Runtime.Shared.PelnoVo>();
+            _pelnoVo = FindObjectOfType<PelnoVo>();
 
 
             // Check if we are already setup
@@ -413,7 +411,7 @@ namespace WELLEZA.Editor
             }
 
             string text =
-                $"<b>The library is setup in your project.</b>\n\nUse this link to access the web interface and see errors for your game in the cloud.\n";
+                "<b>The library is setup in your project.</b>\n\nUse this link to access the web interface and see errors for your game in the cloud.\n";
             GUIStyle labelStyle = new GUIStyle(GUI.skin.label);
             labelStyle.richText = true;
             labelStyle.wordWrap = true;
@@ -440,7 +438,7 @@ namespace WELLEZA.Editor
             {
                 if (GUILayout.Button("Send Test Exception"))
                 {
-                    throw new System.Exception("PelnoVo Test Exception");
+                    throw new Exception("PelnoVo Test Exception");
                 }
 
                 if (GUILayout.Button("Send Test Error Message"))
@@ -498,10 +496,9 @@ namespace WELLEZA.Editor
         {
             GUILayout.Space(20);
             GUILayout.Label("PelnoVo is in beta. Please give us your feedback by completing this short survey:");
-            string feedbackButtonText = FEEDBACK_SURVEY_URL;
-            if (GUILayout.Button("<color=#19AFFF>" + feedbackButtonText + "</color>", linkStyle))
+            if (GUILayout.Button("<color=#19AFFF>" + FEEDBACK_SURVEY_URL + "</color>", linkStyle))
             {
-                Application.OpenURL(feedbackButtonText);
+                Application.OpenURL(FEEDBACK_SURVEY_URL);
             }
 
             GUILayout.Space(20);
@@ -518,10 +515,8 @@ namespace WELLEZA.Editor
         }
 
 
-        async void doSetup(WELLEZA.Runtime.Shared.PelnoVo existingLogger = null)
+        async void doSetup(PelnoVo existingLogger = null)
         {
-            // Create the object:
-
             // gets all the data we need from the server
             GetEditorInitData editorInitData = await InitWebRequestAsync();
             // A failed request leaves the scene untouched.
@@ -533,7 +528,7 @@ namespace WELLEZA.Editor
                 GameObject loggerObject = new GameObject("PelnoVo");
                 // Places the new object at the top of the scene hierarchy.
                 loggerObject.transform.SetAsFirstSibling();
-                existingLogger = loggerObject.AddComponent<WELLEZA.Runtime.Shared.PelnoVo>();
+                existingLogger = loggerObject.AddComponent<PelnoVo>();
             }
 
 
@@ -587,8 +582,7 @@ namespace WELLEZA.Editor
                     
                         // JsonUtility fills fields by name. Fields missing from the response keep
                         // their defaults.
-                        GetEditorInitData editorInitData = JsonUtility.FromJson<GetEditorInitData>(jsonResponse);
-                        return editorInitData;
+                        return JsonUtility.FromJson<GetEditorInitData>(jsonResponse);
                     }
                     else
                     {
